@@ -7,7 +7,7 @@ using System.Reflection;
 namespace taxinfo
 {
     /// <summary>
-    /// Writes timestamped lines to the console. The file path and file helpers live here too.
+    /// Writes timestamped lines to the console and appends them to the day's log file.
     /// </summary>
     class MyLogUtil
     {
@@ -57,6 +57,7 @@ namespace taxinfo
             // 1405091234]".
             logInfo = "[" + DateTime.Now.ToString("yyyyMMdd HHmmssffff") + "]" + logInfo;
            Console.WriteLine(logInfo);
+            WriteLogToFile(logInfo);
         }
 
         /// <summary>
@@ -66,6 +67,7 @@ namespace taxinfo
         {
             logInfo = "[" + DateTime.Now.ToString("yyyyMMdd HHmmssffff") + "] " + logInfo;
             Console.WriteLine(logInfo);
+            WriteLogToFile(logInfo);
         }
 
         /// <summary>
@@ -79,6 +81,7 @@ namespace taxinfo
             if (LogWriter != null) LogWriter(logInfo);
             try
             {
+                    if (!File.Exists(infoLogFile)) CreateAndWriteLogFile(logInfo);
                     using (StreamWriter stream = File.AppendText(infoLogFile))
                     {
                         stream.Flush();
