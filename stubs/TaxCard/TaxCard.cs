@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Serialization;
 using Aisino.Fwkp.BaseService;
 
 namespace Aisino.FTaxBase
@@ -105,7 +106,7 @@ namespace Aisino.FTaxBase
 
     public class SQInfo
     {
-        [System.Xml.Serialization.XmlElement]
+        [XmlElement]
         public List<PZSQType> PZSQType = new List<PZSQType>();
     }
 
@@ -128,7 +129,7 @@ namespace Aisino.FTaxBase
         public String HYLockedDate;
         public String HYLastRepDate;
         public String HYNextRepDate;
-        [System.Xml.Serialization.XmlElement]
+        [XmlElement]
         public List<InvTypeInfo> InvTypeInfo = new List<InvTypeInfo>();
     }
 
