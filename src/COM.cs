@@ -6,6 +6,7 @@ using System.Text;
 using Aisino.Framework.Plugin.Core;
 using System.Reflection;
 using System.IO;
+using System.Security;
 
 namespace taxinfo
 {
@@ -23,7 +24,7 @@ namespace taxinfo
         /// <summary>
         /// Opens the card at most once per instance. Returns "" on success or when a card is
         /// already held. Otherwise returns text starting with 开卡失败, followed by the card's RetCode
-        /// or the exception message.
+        /// or the exception message, and holds no card, so a later call opens again.
         /// </summary>
         public String Open(String x)
         {
@@ -48,7 +49,9 @@ namespace taxinfo
                     {
                         MyLogUtil.WriteLog("Open:开卡失败" + TaxCardInstance.ErrCode);
                         // The caller gets RetCode while the log line above records ErrCode.
-                        return "开卡失败" + TaxCardInstance.RetCode;
+                        String failed = "开卡失败" + TaxCardInstance.RetCode;
+                        TaxCardInstance = null;
+                        return failed;
                     }
                     else
                     {
@@ -63,7 +66,7 @@ namespace taxinfo
             catch (Exception e)
             {
                 MyLogUtil.WriteLog(e);
-
+                TaxCardInstance = null;
                 return "开卡失败"+e.Message;
             }
         }
@@ -94,7 +97,7 @@ namespace taxinfo
             string today = TaxCardInstance.GetCardClock().ToString("yyyy-MM-dd");
             result = result + "<当前日期>"+today+"</当前日期>";
             result=result+"<税号>"+TaxCardInstance.TaxCode+"</税号>";
-            result=result+"<名称>"+TaxCardInstance.Corporation+"</名称>";
+            result=result+"<名称>"+SecurityElement.Escape(TaxCardInstance.Corporation)+"</名称>";
             List<String> CSDates = null;
             // The combined element is written only when the enterprise type allows special or
             // ordinary invoices.

@@ -199,10 +199,12 @@ namespace taxinfo.Tests
         }
 
         [Fact]
-        public void OpenHoldsOneCardUntilClose()
+        public void OpenRetriesAfterAFailureAndHoldsOneCardUntilClose()
         {
             Save(NewCard());
             COM com = new COM();
+            Assert.Equal("开卡失败" + TaxCard.WrongPassword, com.Open("not-the-password"));
+            Assert.Equal("开卡失败" + TaxCard.WrongPassword, com.Open("not-the-password"));
             Assert.Equal("", com.Open(Password));
             Assert.Equal("", com.Open("not-the-password"));
             Assert.True(com.Close(""));
