@@ -43,9 +43,9 @@ namespace taxinfo
             }
             Console.WriteLine("======args============");
             Console.WriteLine("args[0]=" + args[0]);
-            foreach (var loopVar in args)
+            foreach (var arg in args)
             {
-                Console.WriteLine(loopVar);
+                Console.WriteLine(arg);
             }
             Console.WriteLine("======args============");
             // 日志
