@@ -78,10 +78,7 @@ namespace taxinfo
         {
             MyLogUtil.WriteLog("enter GetDevInfo:" + x);
             try
-            {    FPLX pzzl = FPLX.ZYFP;
-                
-            FPLX fplx = FPLX.PTFP;
-            string strReport = "";
+            {
             // Refreshes the card state first. StateInfo, the wrapper and the flags below all come
             // from this snapshot.
             TaxCardInstance.GetStateInfo(false);

@@ -172,7 +172,6 @@ namespace Aisino.Fwkp.BusinessObject
     public enum FPLX
     {
         ZYFP = 0,
-        PTFP = 2,
         HYFP = 11,
         JDCFP = 12,
         JSFP = 41,
