@@ -102,7 +102,7 @@ namespace taxinfo
             {
                 report = "<专普票" + " 是否到抄税期=\"" + taxStateWrapper.IsCSQ.ToString() + "\"";
                 report = report + " 是否到锁死期=\"" + taxStateWrapper.IsSSQ.ToString() + "\"";
-                CSDates = TaxCardInstance.GetCSDate(0);
+                CSDates = TaxCardInstance.GetCSDate((int)FPLX.ZYFP);
                 // The lock date is added only when exactly three dates come back. Index 1 is the
                 // lock date, as in the per-kind blocks below, where 0 is the last report and 2 is
                 // the report start.
@@ -133,7 +133,7 @@ namespace taxinfo
                     // kind. Otherwise the element carries just the four flags.
                     if (TaxCardInstance.QYLX.ISHY)
                     {
-                        CSDates = TaxCardInstance.GetCSDate(51);
+                        CSDates = TaxCardInstance.GetCSDate((int)FPLX.DZFP);
                         // Freight dates are taken as the wrapper's strings, without the
                         // reformatting the other kinds get.
                         report = report + " 锁死日期=\"" + taxStateWrapper.HYLockedDate + "\"";/*0.4锁死日期*/
@@ -153,7 +153,7 @@ namespace taxinfo
                     {
                         // Expects index 0 as the last report, 1 as the lock date and 2 as the
                         // report start. A shorter or null list throws, and the method returns "".
-                        CSDates = TaxCardInstance.GetCSDate(12);
+                        CSDates = TaxCardInstance.GetCSDate((int)FPLX.JDCFP);
                         report = report + " 锁死日期=\"" + Convert.ToDateTime(CSDates[1]).ToString("yyyy年MM月dd日") + "\"";/*0.4锁死日期*/
                         report = report + " 上一报税日期=\"" + Convert.ToDateTime(CSDates[0]).ToString("yyyy年MM月dd日HH时mm分") + "\"";/*0.5上一报税日期*/
                         report = report + " 报税起始日期=\"" + Convert.ToDateTime(CSDates[2]).ToString("yyyy年MM月dd日") + "\"";/*0.5报税起始日期*/
@@ -169,7 +169,7 @@ namespace taxinfo
                     report = "<电子票 ";
                     if (TaxCardInstance.QYLX.ISPTFPDZ)
                     {
-                        CSDates = TaxCardInstance.GetCSDate(51);
+                        CSDates = TaxCardInstance.GetCSDate((int)FPLX.DZFP);
                         report = report + " 锁死日期=\"" + Convert.ToDateTime(CSDates[1]).ToString("yyyy年MM月dd日") + "\"";/*0.4锁死日期*/
                         report = report + " 上一报税日期=\"" + Convert.ToDateTime(CSDates[0]).ToString("yyyy年MM月dd日HH时mm分") + "\"";/*0.5上一报税日期*/
                         report = report + " 报税起始日期=\"" + Convert.ToDateTime(CSDates[2]).ToString("yyyy年MM月dd日") + "\"";/*0.5报税起始日期*/
@@ -186,7 +186,7 @@ namespace taxinfo
                     report = "<卷式票 ";
                     if (TaxCardInstance.QYLX.ISPTFPJSP)
                     {
-                        CSDates = TaxCardInstance.GetCSDate(41);
+                        CSDates = TaxCardInstance.GetCSDate((int)FPLX.JSFP);
                         report = report + " 锁死日期=\"" + Convert.ToDateTime(CSDates[1]).ToString("yyyy年MM月dd日") + "\"";/*0.4锁死日期*/
                         report = report + " 上一报税日期=\"" + Convert.ToDateTime(CSDates[0]).ToString("yyyy年MM月dd日HH时mm分") + "\"";/*0.5上一报税日期*/
                         report = report + " 报税起始日期=\"" + Convert.ToDateTime(CSDates[2]).ToString("yyyy年MM月dd日") + "\"";/*0.5报税起始日期*/
